@@ -50,12 +50,12 @@ namespace AutoUpdate2.Tests
             probe.Stop();
             listener.Prefixes.Add(Root + "/");
             listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            new Thread(Listen) { IsBackground = true }.Start();
         }
 
         public void Dispose() => listener.Close();
 
-        private void Serve()
+        private void Listen()
         {
             try
             {
@@ -93,10 +93,8 @@ namespace AutoUpdate2.Tests
             return Root + "/" + name;
         }
 
-        protected static string Md5(byte[] data) =>
-            BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(data)).Replace("-", "");
-
-        protected byte[] PackageBytes => package.Value;
+        protected static string PackageMd5 =>
+            BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(package.Value)).Replace("-", "");
 
         private static byte[] CompilePackage()
         {

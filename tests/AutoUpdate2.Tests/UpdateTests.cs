@@ -9,13 +9,13 @@ namespace AutoUpdate2.Tests
 {
     public class UpdateTests : Harness
     {
-        private static string VersionFile(string version) =>
-            Convert.ToBase64String(Encoding.Unicode.GetBytes(Xml(version)));
+        /// <summary>A version file as an update writes it: the Base64 of the XML text's UTF-16 bytes.</summary>
+        private static string VersionFile(string xml) => Convert.ToBase64String(Encoding.Unicode.GetBytes(xml));
 
         [Fact]
         public void Update_AsksDownloadsStartsPackageRecordsVersionAndCloses()
         {
-            var xml = Xml("99.0", ServePackage(out var ran), $"<Checksum>{Md5(PackageBytes)}</Checksum>");
+            var xml = Xml("99.0", ServePackage(out var ran), $"<Checksum>{PackageMd5}</Checksum>");
             var options = new AutoUpdateOptions("Title", Serve("/update.xml", xml));
             var exits = 0;
             options.ApplicationExitEvent += () => exits++;
@@ -26,7 +26,7 @@ namespace AutoUpdate2.Tests
             Assert.Equal("Title", box.Caption);
             Assert.Equal(MessageBoxButtons.OK, box.Buttons);
             Assert.True(Appears(ran));
-            Assert.Equal(Convert.ToBase64String(Encoding.Unicode.GetBytes(xml)), File.ReadAllText("version", Encoding.Unicode));
+            Assert.Equal(VersionFile(xml), File.ReadAllText("version", Encoding.Unicode));
             Assert.True(exits > 0);
             Assert.True(ExitedByItself);
         }
@@ -53,7 +53,7 @@ namespace AutoUpdate2.Tests
             Check(() => AutoUpdateHelper.StartCheck(options), accept: false);
             Assert.Empty(Boxes);
 
-            File.WriteAllText("version", VersionFile("98.0"), Encoding.Unicode);
+            File.WriteAllText("version", VersionFile(Xml("98.0")), Encoding.Unicode);
             Check(() => AutoUpdateHelper.StartCheck(options), accept: false);
             Assert.Contains("98.0", Assert.Single(Boxes).Text);
         }
@@ -62,7 +62,7 @@ namespace AutoUpdate2.Tests
         public void UseAssemblyVersion_ComparesWithNamedAssemblyAndRecordsNoVersion()
         {
             var url = Serve("/update.xml", Xml("1.0.0.1", ServePackage(out var ran)));
-            File.WriteAllText("version", VersionFile("100.0"), Encoding.Unicode);
+            File.WriteAllText("version", VersionFile(Xml("100.0")), Encoding.Unicode);
             var options = new AutoUpdateOptions("Title", url)
             {
                 UseAssemblyVersion = true,
@@ -74,15 +74,15 @@ namespace AutoUpdate2.Tests
             Assert.Single(Boxes);
             Assert.True(Appears(ran));
             Assert.True(ExitedByItself);
-            Assert.Equal(VersionFile("100.0"), File.ReadAllText("version", Encoding.Unicode));
+            Assert.Equal(VersionFile(Xml("100.0")), File.ReadAllText("version", Encoding.Unicode));
         }
 
         [Fact]
         public void Env_SuffixesUrlAndVersionFileAndTurnsOffAssemblyVersion()
         {
             File.WriteAllText("env", "sit");
-            File.WriteAllText("sit.version", VersionFile("100.0"), Encoding.Unicode);
-            File.WriteAllText("version", VersionFile("1.0"), Encoding.Unicode);
+            File.WriteAllText("sit.version", VersionFile(Xml("100.0")), Encoding.Unicode);
+            File.WriteAllText("version", VersionFile(Xml("1.0")), Encoding.Unicode);
             Serve("/app_sit/update.xml", Xml("99.0"));
             var options = new AutoUpdateOptions("Title", Root + "/app/update.xml")
             {
