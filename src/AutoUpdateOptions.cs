@@ -60,7 +60,7 @@ namespace AutoUpdate2
                 {
                     return "";
                 }
-                var envString = File.ReadAllText("env");
+                var envString = File.ReadAllText("env").Trim();
                 return envString;
             }
         }

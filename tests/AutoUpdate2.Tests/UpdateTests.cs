@@ -80,7 +80,7 @@ namespace AutoUpdate2.Tests
         [Fact]
         public void Env_SuffixesUrlAndVersionFileAndTurnsOffAssemblyVersion()
         {
-            File.WriteAllText("env", "sit");
+            File.WriteAllText("env", "sit\n");
             File.WriteAllText("sit.version", VersionFile(Xml("100.0")), Encoding.Unicode);
             File.WriteAllText("version", VersionFile(Xml("1.0")), Encoding.Unicode);
             Serve("/app_sit/update.xml", Xml("99.0"));
