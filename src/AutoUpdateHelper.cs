@@ -50,8 +50,7 @@ public static class AutoUpdateHelper
         if (!string.IsNullOrEmpty(options.Env))
         {
             //修改自动升级配置xml路径,用文件名增加后缀的方式
-            var path = options.AppUpdateXmlUrl;
-            var index = path.LastIndexOf('/');
+            var index = options.AppUpdateXmlUrl.LastIndexOf('/');
             options.AppUpdateXmlUrl = options.AppUpdateXmlUrl.Insert(index, "_" + options.Env);
 
             _versionFileName = options.Env + ".version";
@@ -61,12 +60,11 @@ public static class AutoUpdateHelper
         _autoUpdateOptions = options;
 
         options.IsWinFormsApplication = System.Windows.Forms.Application.MessageLoop;
-        AutoUpdaterDotNET.Mandatory mandatory = new AutoUpdaterDotNET.Mandatory
+        options.Mandatory = new AutoUpdaterDotNET.Mandatory
         {
             UpdateMode = Mode.Normal,
             Value = options.IsMandatory
         };
-        options.Mandatory = mandatory;
 
         AutoUpdaterDotNET.AutoUpdater.RemindLaterTimeSpan = RemindLaterFormat.Hours;
         AutoUpdaterDotNET.AutoUpdater.AppTitle = options.AppTitle;
@@ -135,8 +133,7 @@ public static class AutoUpdateHelper
 
         if (_autoUpdateOptions.IsWinFormsApplication)
         {
-            System.Windows.Forms.MethodInvoker method = new System.Windows.Forms.MethodInvoker(System.Windows.Forms.Application.Exit);
-            method.Invoke();
+            System.Windows.Forms.Application.Exit();
             return;
         }
         if (System.Windows.Application.Current != null)

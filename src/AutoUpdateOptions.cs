@@ -60,8 +60,7 @@ namespace AutoUpdate2
                 {
                     return "";
                 }
-                var envString = File.ReadAllText("env").Trim();
-                return envString;
+                return File.ReadAllText("env").Trim();
             }
         }
 
